@@ -6,6 +6,8 @@ using Il2CppSteamworks;
 using Il2CppScheduleOne.Networking;
 using Il2CppScheduleOne.DevUtilities;
 
+[assembly: MelonInfo(typeof(MorePlayersIL2CPP.Core), "MorePlayersIL2CPP", "1.0.0", null)]
+
 namespace MorePlayersIL2CPP
 {
     public class Core : MelonMod
