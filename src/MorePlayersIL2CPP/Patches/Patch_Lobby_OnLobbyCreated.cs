@@ -15,6 +15,12 @@ namespace MorePlayersIL2CPP.Patches
             // This metadata helps modded clients (and the game's discovery logic) see the true limit
             SteamMatchmaking.SetLobbyData(lobbyId, "max_players", "16");
             SteamMatchmaking.SetLobbyData(lobbyId, "num_slots", "16");
+
+            if (Patch_Lobby_TryOpenInviteInterface.pendingInvite)
+            {
+                Patch_Lobby_TryOpenInviteInterface.pendingInvite = false;
+                SteamFriends.ActivateGameOverlayInviteDialog(lobbyId);
+            }
         }
     }
 }

@@ -8,6 +8,8 @@ namespace MorePlayersIL2CPP.Patches
     [HarmonyPatch(typeof(Lobby), "TryOpenInviteInterface")]
     internal static class Patch_Lobby_TryOpenInviteInterface
     {
+        internal static bool pendingInvite;
+
         // Patch the internal method to remove the 4-player cap
         private static bool Prefix(Lobby __instance)
         {
@@ -15,7 +17,9 @@ namespace MorePlayersIL2CPP.Patches
             if (!__instance.IsInLobby)
             {
                 Core.Instance.LoggerInstance.Msg("Not currently in a lobby, creating one...");
+                pendingInvite = true;
                 __instance.CreateLobby();
+                return false;
             }
 
             // Instead of __instance.GetLobbyOpenSlotCount(), use Steam's reported member count
