@@ -120,7 +120,7 @@ namespace Il2CppScheduleOne.UI.Multiplayer
         internal void Awake()
         {
             Lobby = Singleton<Lobby>.Instance;
-            Lobby.onLobbyChange += (Il2CppSystem.Action)new System.Action(LobbyChanged);
+            Lobby.onLobbyChange += new System.Action(LobbyChanged);
             LobbyChanged();
         }
 

@@ -11,7 +11,7 @@ namespace MorePlayersIL2CPP
             dummy.name = managedString;
             string result = dummy.name;
             UnityEngine.Object.Destroy(dummy);
-            return (Il2CppSystem.String)result;
+            return result;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace MorePlayersIL2CPP.Patches
             byte[] msg = Encoding.ASCII.GetBytes("ready");
             Il2CppSteamworks.SteamMatchmaking.SendLobbyChatMsg(
                 Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Networking.Lobby>.Instance.LobbySteamID,
-                (Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<byte>)msg,
+                msg,
                 msg.Length
             );
 

@@ -24,7 +24,7 @@ namespace MorePlayersIL2CPP.Patches
             UpdateLobbyText(__instance);
 
             // 3. Setup UI Refresh Hook
-            __instance.Lobby.onLobbyChange += (Il2CppSystem.Action)new System.Action(() => {
+            __instance.Lobby.onLobbyChange += new System.Action(() => {
                 UpdateLobbyText(__instance);
             });
         }
@@ -37,7 +37,7 @@ namespace MorePlayersIL2CPP.Patches
             string newText = $"Lobby ({instance.Lobby.PlayerCount}/{NewPlayerLimit})";
 
             // Pass it through an Il2Cpp string before assigning
-            instance.LobbyTitle.text = (string)StringHelper.ToIl2CppString(newText);
+            instance.LobbyTitle.text = StringHelper.ToIl2CppString(newText);
         }
 
 

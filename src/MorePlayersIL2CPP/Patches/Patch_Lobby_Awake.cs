@@ -23,7 +23,7 @@ namespace MorePlayersIL2CPP.Patches
                     newArray[i] = __instance.Players[i]; // Preserve current players
                 }
 
-                __instance.Players = (Il2CppStructArray<CSteamID>)newArray;
+                __instance.Players = newArray;
                 Core.Instance.LoggerInstance.Msg("Player Array Expanded to 16");
             }
         }

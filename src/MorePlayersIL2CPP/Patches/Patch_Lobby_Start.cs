@@ -19,7 +19,7 @@ namespace MorePlayersIL2CPP.Patches
                 {
                     newArray[i] = __instance.Players[i];
                 }
-                __instance.Players = (Il2CppStructArray<CSteamID>)newArray;
+                __instance.Players = newArray;
             }
         }
     }
