@@ -17,13 +17,13 @@ namespace MorePlayersIL2CPP.Patches
         {
             Core.Instance.LoggerInstance.Msg("Patched LobbyInterface.Awake");
 
-            // 1. Expand Player Slots UI
+            // Expand Player Slots UI
             ExpandPlayerSlots(__instance);
 
-            // 2. Update Header Text
+            // Update Header Text
             UpdateLobbyText(__instance);
 
-            // 3. Setup UI Refresh Hook
+            // Setup UI Refresh Hook
             __instance.Lobby.onLobbyChange += new System.Action(() => {
                 UpdateLobbyText(__instance);
             });
